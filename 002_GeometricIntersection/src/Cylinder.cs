@@ -225,6 +225,11 @@ namespace GeometricIntersection
 		/// <returns></returns>
 		public bool DoesCapIntersect(Ray capPointNormal, float capRadius)
 		{
+			// A cap whose center is inside this cylinder intersects it.
+			if (ContainsPoint (capPointNormal.Position)) {
+				return true;
+			}
+
 			// This uses the world-space spine. Clamping to [0,1] keeps the nearest spine point on
 			// the finite segment rather than its infinite line.
 			Ray transSpine = TransformedSpine;
@@ -345,10 +350,9 @@ namespace GeometricIntersection
 			//find the scalar value of that vector projected onto the spine of the cylinder
 			float minIntLinePosScalar = GeomtricHelper.GetProjectionScalar (minIntSpineToRayPt, cylinderSpine.Direction);
 
-			// A root only counts if its hit point projects within [0,1] on the spine. This cuts
-			// the infinite side down to the finite segment. Roots behind the ray origin are not
-			// rejected here.
-			bool minInt = minIntLinePosScalar >= 0 && minIntLinePosScalar <= 1;
+			// A root only counts if it is at or after the ray origin and its hit point projects
+			// within [0,1] on the spine. This cuts the infinite side down to the finite segment.
+			bool minInt = tMin >= 0 && minIntLinePosScalar >= 0 && minIntLinePosScalar <= 1;
 
 
 			intMinPos = ray.Position + ray.Direction * tMax;
@@ -357,7 +361,7 @@ namespace GeometricIntersection
 			//find the scalar value of that vector projected onto the spine of the cylinder
 			minIntLinePosScalar = GeomtricHelper.GetProjectionScalar (minIntSpineToRayPt, cylinderSpine.Direction);
 
-			bool maxInt = minIntLinePosScalar >= 0 && minIntLinePosScalar <= 1;
+			bool maxInt = tMax >= 0 && minIntLinePosScalar >= 0 && minIntLinePosScalar <= 1;
 
 
 			if (minInt) {
