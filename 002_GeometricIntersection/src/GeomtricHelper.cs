@@ -84,8 +84,8 @@ namespace GeometricIntersection
 		}
 
 		/// <summary>
-		/// Find closest points between two lines.  If there is not a unique solution, it will still return
-		/// a solution to this setup.  Will return false if the lines are parallel, true if they are not.
+		/// Find closest points between two lines.  Will return false if the lines are parallel (or a line has
+		/// no length), leaving the outputs unchanged, true if they are not.
 		/// </summary>
 		/// <param name="ray1"></param>
 		/// <param name="ray2"></param>
@@ -99,7 +99,8 @@ namespace GeometricIntersection
 		}
 
 		/// <summary>
-		/// There is not a unique solution to the problem, so the smallest rayScalarIntersectinos are returned.
+		/// Each time counts from its line's start (0) toward its end (1), and each position is the point at
+		/// that time. Parallel lines have no unique solution, so false is returned.
 		/// </summary>
 		/// <param name="line1Start"></param>
 		/// <param name="line1End"></param>
@@ -133,8 +134,9 @@ namespace GeometricIntersection
 			// two directions. It is zero exactly when the lines are parallel.
 			float f = e*d - b*b;
 
-			// A near-zero f is treated as parallel, and the outputs stay unchanged.
-			if (Math.Abs(f) < 1.4e-44f) {
+			// An f that is near zero against e*d (sin squared of the angle below 1e-6) is treated as
+			// parallel, and the outputs stay unchanged.
+			if (Math.Abs(f) <= 1e-6f * e * d) {
 				return false;
 			}
 
@@ -143,13 +145,13 @@ namespace GeometricIntersection
 			line1IntTime = g/f;
 			line2IntTime = (a+b*line1IntTime)/d;
 
-			line1IntPos.X = line1Start.X + line1IntTime*le.X;
-			line1IntPos.Y = line1Start.Y + line1IntTime*le.Y;
-			line1IntPos.Z = line1Start.Z + line1IntTime*le.Z;
+			line1IntPos.X = line1Start.X - line1IntTime*le.X;
+			line1IntPos.Y = line1Start.Y - line1IntTime*le.Y;
+			line1IntPos.Z = line1Start.Z - line1IntTime*le.Z;
 
-			line2IntPos.X = line2Start.X + line2IntTime*ll.X;
-			line2IntPos.Y = line2Start.Y + line2IntTime*ll.Y;
-			line2IntPos.Z = line2Start.Z + line2IntTime*ll.Z;
+			line2IntPos.X = line2Start.X - line2IntTime*ll.X;
+			line2IntPos.Y = line2Start.Y - line2IntTime*ll.Y;
+			line2IntPos.Z = line2Start.Z - line2IntTime*ll.Z;
 
 			return true;
 		}
