@@ -135,16 +135,25 @@ namespace GeometricIntersection
             return sphere.ContainsPoint(closest);
         }
 
+        /// <summary>
+        /// Times of the closest points of the two spine lines. Parallel spines have no unique pair, so
+        /// time2 is the point of segment 2 nearest ray1's start and time1 the point of ray1 nearest that.
+        /// </summary>
+        static void FindClosestSpineTimes(Ray ray1, Ray ray2, ref float time1, ref float time2)
+        {
+            if (GeomtricHelper.FindClosestPoints(ray1, ray2, ref time1, ref time2))
+                return;
+            time2 = GeomtricHelper.Clamp(GeomtricHelper.FindClosestPoint(ray2, ray1.Position), 0, 1);
+            time1 = GeomtricHelper.FindClosestPoint(ray1, ray2.Position + ray2.Direction * time2);
+        }
+
         public static bool CylinderCylinder(Cylinder cylinder1, Cylinder cylinder2)
         {
             var ray1 = cylinder1.TransformedSpine;
             var ray2 = cylinder2.TransformedSpine;
             var time1 = 0.0f;
             var time2 = 0.0f;
-            // False from FindClosestPoints is treated as no hit, so parallel cylinders are never
-            // reported as intersecting.
-            if (!GeomtricHelper.FindClosestPoints(ray1, ray2, ref time1, ref time2))
-                return false; // Lines are colinear
+            FindClosestSpineTimes(ray1, ray2, ref time1, ref time2);
 
             var totalRadiusSquared = cylinder1.Radius + cylinder2.Radius;
             totalRadiusSquared *= totalRadiusSquared;
@@ -337,9 +346,7 @@ namespace GeometricIntersection
             var ray2 = capsule2.TransformedCylinderSpine;
             var time1 = 0.0f;
             var time2 = 0.0f;
-            // As in CylinderCylinder, parallel spines return false here.
-            if (!GeomtricHelper.FindClosestPoints(ray1, ray2, ref time1, ref time2))
-                return false; // Lines are colinear
+            FindClosestSpineTimes(ray1, ray2, ref time1, ref time2);
 
             // Clamp the lines to be [0,1], since the rays are infinite
             time1 = GeomtricHelper.Clamp(time1, 0, 1);
