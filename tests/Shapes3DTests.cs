@@ -156,8 +156,9 @@ namespace Tests
         }
 
         [Fact]
-        public void BoundingRadiusOfBoxAndCylinder()
+        public void BoundingRadiusOf3DShapes()
         {
+            Assert.Equal((float)System.Math.Sqrt(17), new Capsule(new Vector3(1, 0, 0), new Vector3(1, 4, 0), 1).CalculateBoundingRadius(), 1e-5f);
             Assert.Equal(3f, new OrientedBox(new Vector3(2, 4, 4), Matrix.CreateTranslation(50, 0, 0)).CalculateBoundingRadius(), 1e-5f);
             Assert.Equal((float)System.Math.Sqrt(2), new Cylinder(2, 1).CalculateBoundingRadius(), 1e-5f);
         }
