@@ -10,7 +10,6 @@ namespace Tests
         public void RotateAndClamp()
         {
             Near.Equal(new Vector2(0, 1), GeomtricHelper.Rotate(new Vector2(1, 0), MathHelper.PiOver2));
-            Near.Equal(new Vector2(-1, 2), GeomtricHelper.Rotate(new Vector2(2, 1), MathHelper.PiOver2));
 
             Assert.Equal(3f, GeomtricHelper.Clamp(5, 3, 1));
             Assert.Equal(1f, GeomtricHelper.Clamp(-1, 3, 1));

@@ -77,6 +77,7 @@ namespace Tests
             AssertIntersects(false, square, new Polygon(Triangle, new Vector2(2.5f, 0), MathHelper.PiOver2));
 
             var big = new Polygon(new[] { new Vector2(-3, -3), new Vector2(3, -3), new Vector2(3, 3), new Vector2(-3, 3) });
+            // Wholly inside, then crossing an edge.
             AssertIntersects(true, big, new Polygon(Triangle, new Vector2(0.5f, 0.5f), 1));
             AssertIntersects(true, big, new Polygon(Triangle, new Vector2(3.5f, 0), 0));
             AssertIntersects(false, big, new Polygon(Triangle, new Vector2(5, 5), 0));
@@ -97,7 +98,7 @@ namespace Tests
             var diagonal = RaySegment2.FromStartEnd(Vector2.Zero, new Vector2(2, 2));
             Assert.True(diagonal.Intersects(RaySegment2.FromStartEnd(new Vector2(0, 2), new Vector2(2, 0))));
             Assert.False(diagonal.Intersects(RaySegment2.FromStartEnd(new Vector2(3, 0), new Vector2(3, 5))));
-            // This one's line crosses the diagonal's end beyond the segment.
+            // This segment crosses the diagonal's line beyond the diagonal's end; the last only touches it.
             Assert.False(diagonal.Intersects(RaySegment2.FromStartEnd(new Vector2(0, 6), new Vector2(6, 0))));
             Assert.False(diagonal.Intersects(RaySegment2.FromStartEnd(new Vector2(1, 1), new Vector2(3, 0))));
 
