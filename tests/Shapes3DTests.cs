@@ -158,9 +158,11 @@ namespace Tests
         [Fact]
         public void BoundingRadiusOf3DShapes()
         {
-            Assert.Equal((float)System.Math.Sqrt(17), new Capsule(new Vector3(1, 0, 0), new Vector3(1, 4, 0), 1).CalculateBoundingRadius(), 1e-5f);
+            Assert.Equal((float)System.Math.Sqrt(17) + 1, new Capsule(new Vector3(1, 0, 0), new Vector3(1, 4, 0), 1).CalculateBoundingRadius(), 1e-5f);
             Assert.Equal(3f, new OrientedBox(new Vector3(2, 4, 4), Matrix.CreateTranslation(50, 0, 0)).CalculateBoundingRadius(), 1e-5f);
             Assert.Equal((float)System.Math.Sqrt(2), new Cylinder(2, 1).CalculateBoundingRadius(), 1e-5f);
+            // Off the origin the rim point (-4, -1, 0) is the farthest.
+            Assert.Equal((float)System.Math.Sqrt(17), new Cylinder(new Vector3(-3, -1, 0), new Vector3(-3, 1, 0), 1).CalculateBoundingRadius(), 1e-5f);
         }
 
         [Fact]
@@ -172,6 +174,7 @@ namespace Tests
             Near.Equal(new Vector3(1, 2, 5), cylinder.FindClosestPoint(new Vector3(3, 4, 5)));
             Near.Equal(new Vector3(0, -2, 5.5f), cylinder.FindClosestPoint(new Vector3(0, -3, 5.5f)));
             Near.Equal(new Vector3(0, -2, 4), cylinder.FindClosestPoint(new Vector3(0, -3, 2)));
+            Near.Equal(new Vector3(1, -2, 5), cylinder.FindClosestPoint(new Vector3(3, -2, 5)));
             Near.Equal(new Vector3(0.2f, 0.5f, 5.1f), cylinder.FindClosestPoint(new Vector3(0.2f, 0.5f, 5.1f)));
         }
 

@@ -163,15 +163,14 @@ namespace GeometricIntersection
         }
 
         /// <summary>
-        /// For Culling. Find the longest Radius of the spine end points in local space
+        /// For Culling. Find the longest Radius of the spine end points in local space, plus the capsule's Radius
         /// </summary>
         public float CalculateBoundingRadius()
         {
-            // Uses only the spine end points and not Radius.
             var maxRadiusSquared = Spine.Position;
             if ((Spine.Position + Spine.Direction).LengthSquared() > maxRadiusSquared.LengthSquared())
                 maxRadiusSquared = Spine.Position + Spine.Direction;
-            return maxRadiusSquared.Length();
+            return maxRadiusSquared.Length() + Radius;
         }
 
         public bool ContainsPoint(Vector3 testPoint)

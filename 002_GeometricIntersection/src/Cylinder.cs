@@ -97,14 +97,18 @@ namespace GeometricIntersection
 				furthestEndPoint = EndPoint;
 			}
 
-			// A zero spine direction yields a zero vector here, and Normalize then produces NaN.
-			Vector3 randomOrthoVector = GeomtricHelper.GetRandomOrthoVector (Spine.Direction);
+			// The offset points from the spine line away from the origin. When the spine line passes
+			// through the origin any orthogonal direction will do; a zero spine direction yields a
+			// zero vector there, and Normalize then produces NaN.
+			Vector3 randomOrthoVector = furthestEndPoint - GeomtricHelper.GetProjectionScalar (furthestEndPoint, Spine.Direction) * Spine.Direction;
+			if (randomOrthoVector == Vector3.Zero) {
+				randomOrthoVector = GeomtricHelper.GetRandomOrthoVector (Spine.Direction);
+			}
 
 			randomOrthoVector.Normalize ();
 			randomOrthoVector *= Radius;
 
-			//this is a bit of an overestimate.  If the direction spine vector does not rotate with respect the origin,
-			//then this is an exact formula.
+			//this gives the farthest point on the rim of the farther cap, in cylinder space.
 			furthestEndPoint += randomOrthoVector;
 
 			return furthestEndPoint.Length ();
@@ -129,8 +133,8 @@ namespace GeometricIntersection
 
 		/// <summary>
 		/// The case is chosen by where the point projects onto the spine. Inside the open interval
-		/// (0,1) the closest point is on or within the side. Before the start it is taken from the
-		/// start cap disc, and otherwise from the end cap disc.
+		/// (0,1) the closest point is on or within the side. At or before the start it is taken from
+		/// the start cap disc, and otherwise from the end cap disc.
 		/// </summary>
 		private Vector3 FindClosestPoint_Local(Vector3 testPoint)
 		{
@@ -164,7 +168,7 @@ namespace GeometricIntersection
 					return pointOnSpine + Vector3.Normalize(orthoSpineToPoint)*Radius;
 
 				}
-			} else if (scalarClosest < 0) {
+			} else if (scalarClosest <= 0) {
 				//if the closest value is before the start point, we want to determine if:
 				//1) the point is projected into the radius of the cylinder in the cylinder space.  If this is true, then
 				//	the closestPoint = the projected point + the scalar value in the direction of the spine before the cylinder start point.
