@@ -100,7 +100,7 @@ namespace GeometricIntersection
 			// The offset points from the spine line away from the origin. When the spine line passes
 			// through the origin any orthogonal direction will do; a zero spine direction yields a
 			// zero vector there, and Normalize then produces NaN.
-			Vector3 randomOrthoVector = furthestEndPoint - GeomtricHelper.GetProjectionScalar (furthestEndPoint, Spine.Direction) * Spine.Direction;
+			Vector3 randomOrthoVector = furthestEndPoint - GeomtricHelper.ProjectOnto (furthestEndPoint, Spine.Direction);
 			if (randomOrthoVector == Vector3.Zero) {
 				randomOrthoVector = GeomtricHelper.GetRandomOrthoVector (Spine.Direction);
 			}
