@@ -9,8 +9,7 @@ namespace CustomModel
     {
         protected override CustomModel Read(ContentReader input, CustomModel existingInstance)
         {
-            CustomModel model = new CustomModel(input);
-            return model;
+            return new CustomModel(input);
         }
     }
 
@@ -73,7 +72,7 @@ namespace CustomModel
         {
             public int[] Indicies;
             public VertexPositionNormalTexture[] Vertices;
-            public Microsoft.Xna.Framework.Graphics.Effect Effect;
+            public Effect Effect;
         }
     }
 
