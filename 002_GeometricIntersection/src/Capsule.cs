@@ -167,10 +167,10 @@ namespace GeometricIntersection
         /// </summary>
         public float CalculateBoundingRadius()
         {
-            var maxRadiusSquared = Spine.Position;
-            if ((Spine.Position + Spine.Direction).LengthSquared() > maxRadiusSquared.LengthSquared())
-                maxRadiusSquared = Spine.Position + Spine.Direction;
-            return maxRadiusSquared.Length() + Radius;
+            var furthestEndPoint = Spine.Position;
+            if ((Spine.Position + Spine.Direction).LengthSquared() > furthestEndPoint.LengthSquared())
+                furthestEndPoint = Spine.Position + Spine.Direction;
+            return furthestEndPoint.Length() + Radius;
         }
 
         public bool ContainsPoint(Vector3 testPoint)

@@ -100,16 +100,16 @@ namespace GeometricIntersection
 			// The offset points from the spine line away from the origin. When the spine line passes
 			// through the origin any orthogonal direction will do; a zero spine direction yields a
 			// zero vector there, and Normalize then produces NaN.
-			Vector3 randomOrthoVector = furthestEndPoint - GeomtricHelper.ProjectOnto (furthestEndPoint, Spine.Direction);
-			if (randomOrthoVector == Vector3.Zero) {
-				randomOrthoVector = GeomtricHelper.GetRandomOrthoVector (Spine.Direction);
+			Vector3 rimOffset = furthestEndPoint - GeomtricHelper.ProjectOnto (furthestEndPoint, Spine.Direction);
+			if (rimOffset == Vector3.Zero) {
+				rimOffset = GeomtricHelper.GetRandomOrthoVector (Spine.Direction);
 			}
 
-			randomOrthoVector.Normalize ();
-			randomOrthoVector *= Radius;
+			rimOffset.Normalize ();
+			rimOffset *= Radius;
 
 			//this gives the farthest point on the rim of the farther cap, in cylinder space.
-			furthestEndPoint += randomOrthoVector;
+			furthestEndPoint += rimOffset;
 
 			return furthestEndPoint.Length ();
 		}
@@ -152,10 +152,10 @@ namespace GeometricIntersection
 				//find delta vector
 				Vector3 deltaVec = pointOnSpine - Spine.Position;
 
-				//find vector from end point to point
-				Vector3 endPointToPt = testPoint - Spine.Position;
+				//find vector from start point to point
+				Vector3 startPointToPt = testPoint - Spine.Position;
 				//calculate the vector perpindicular to the spine that points to the point
-				Vector3 orthoSpineToPoint = endPointToPt - deltaVec;
+				Vector3 orthoSpineToPoint = startPointToPt - deltaVec;
 
 				// A point strictly inside is its own closest point. At or beyond the radius it is
 				// pushed to the side surface at the same spine height.
@@ -176,13 +176,13 @@ namespace GeometricIntersection
 				//   as a cone.  
 
 				//vector from start point (sphere center of the cone) to the testpoint
-				Vector3 startOfSpine = testPoint - StartPoint;
+				Vector3 startPointToPt = testPoint - StartPoint;
 
 				//scale the unit direction vector by the scalar value to find the projection of the testpoint onto the spine.
 				Vector3 ProjOntoSpine = scalarClosest * Spine.Direction;
 
 				//compute the vector orthogonal to the spine direction, and pointing to the testpoint.
-				Vector3 orthoSpineToPoint = startOfSpine - ProjOntoSpine;
+				Vector3 orthoSpineToPoint = startPointToPt - ProjOntoSpine;
 
 				// The perpendicular offset is applied at StartPoint, so the result lies on the
 				// start cap disc. With Radius 1 and an offset of length 3, it is cut to length 1

@@ -19,13 +19,13 @@ namespace GeometricIntersection
             // c[ii,jj] is the cosine between axis ii of box1 and axis jj of box2, so box2's extent
             // along box1's axes is a sum of |c| terms.
             var c = new float[3,3];
-            var boxXAxis = new[] { box1.Transform.Right, box1.Transform.Up, box1.Transform.Forward };
-            var colliderXAxis = new[] { box2.Transform.Right, box2.Transform.Up, box2.Transform.Forward };
+            var box1Axes = new[] { box1.Transform.Right, box1.Transform.Up, box1.Transform.Forward };
+            var box2Axes = new[] { box2.Transform.Right, box2.Transform.Up, box2.Transform.Forward };
             for (var ii = 0; ii < 3; ++ii)
             {
                 for (var jj = 0; jj < 3; ++jj)
                 {
-                    c[ii,jj] = Vector3.Dot(boxXAxis[ii], colliderXAxis[jj]);
+                    c[ii,jj] = Vector3.Dot(box1Axes[ii], box2Axes[jj]);
                 }
             }
             // e and i are the half sizes of box1 and box2.
@@ -169,11 +169,11 @@ namespace GeometricIntersection
             }
 
             // Clamp to 0-1, then test to see if closest pt is w/radius of the other cyl
-            var closestPointOn1 = GeomtricHelper.Clamp(time1, 0, 1);
-            var closestPointOn2 = GeomtricHelper.Clamp(time2, 0, 1);
+            var clampedTime1 = GeomtricHelper.Clamp(time1, 0, 1);
+            var clampedTime2 = GeomtricHelper.Clamp(time2, 0, 1);
 
-            var ptOnRayClamped = ray1.Position + ray1.Direction * closestPointOn1;
-            var ptOnRayClamped2 = ray2.Position + ray2.Direction * closestPointOn2;
+            var ptOnRayClamped = ray1.Position + ray1.Direction * clampedTime1;
+            var ptOnRayClamped2 = ray2.Position + ray2.Direction * clampedTime2;
             // Check either closest to 1's cap
             if (time1 > 0 && time1 < 1)
             {
@@ -300,14 +300,14 @@ namespace GeometricIntersection
             var transCyl = capsule.TransformedCylinderSpine;
             // The scalar is clamped to 0..1 so the nearest point stays on the body segment, whose
             // ends are the sphere centres.
-            var closestPoint = GeomtricHelper.FindClosestPoint(transCyl, sphere.Position);
-            closestPoint = GeomtricHelper.Clamp(closestPoint, 0, 1);
-            var ptOnSpine = transCyl.Position + transCyl.Direction * closestPoint;
+            var closestTime = GeomtricHelper.FindClosestPoint(transCyl, sphere.Position);
+            closestTime = GeomtricHelper.Clamp(closestTime, 0, 1);
+            var ptOnSpine = transCyl.Position + transCyl.Direction * closestTime;
 
             var closestToSphere = ptOnSpine - sphere.Position;
-            var sqDistance = sphere.Radius + capsule.Radius;
-            sqDistance *= sqDistance;
-            return closestToSphere.LengthSquared() < sqDistance;
+            var totalRadiusSquared = sphere.Radius + capsule.Radius;
+            totalRadiusSquared *= totalRadiusSquared;
+            return closestToSphere.LengthSquared() < totalRadiusSquared;
         }
 
         public static bool OrientedBoxCapsule(OrientedBox box, Capsule capsule)
@@ -316,11 +316,10 @@ namespace GeometricIntersection
             // A temporary capsule in box-local space lets its end spheres be tested against the
             // local Box.
             var tempCapsule = new Capsule(transformedRay, capsule.Radius);
-            var boxTransformed = box.Box;
             // Check start/end points
             var sphere = tempCapsule.StartSphere.ToXnaSphere();
             var sphere2 = tempCapsule.EndSphere.ToXnaSphere();
-            if (sphere.Intersects(boxTransformed) || sphere2.Intersects(boxTransformed)) return true;
+            if (sphere.Intersects(box.Box) || sphere2.Intersects(box.Box)) return true;
             return OrientedBoxCylinder(box, capsule.TransformedCylinderBody);
         }
 
@@ -351,9 +350,9 @@ namespace GeometricIntersection
             // Clamp the lines to be [0,1], since the rays are infinite
             time1 = GeomtricHelper.Clamp(time1, 0, 1);
             time2 = GeomtricHelper.Clamp(time2, 0, 1);
-            var ptOnRayC2 = ray1.Position + ray1.Direction * time1;
-            var ptOnRayC = ray2.Position + ray2.Direction * time2;
-            var difference = ptOnRayC - ptOnRayC2;
+            var ptOnRay1 = ray1.Position + ray1.Direction * time1;
+            var ptOnRay2 = ray2.Position + ray2.Direction * time2;
+            var difference = ptOnRay2 - ptOnRay1;
             var totalRadius = capsule1.Radius + capsule2.Radius;
             totalRadius *= totalRadius;
             return difference.LengthSquared() < totalRadius;

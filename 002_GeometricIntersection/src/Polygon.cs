@@ -40,13 +40,13 @@ namespace GeometricIntersection
         public float CalculateBoundingRadius()
         {
             // Find the longest radius in local space (rotation does not change lengths)
-            var maxRadiusSquared = new Vector2();
+            var furthestVertex = new Vector2();
             foreach (Vector2 v in Vertices)
             {
-                if (v.LengthSquared() > maxRadiusSquared.LengthSquared())
-                    maxRadiusSquared = v;
+                if (v.LengthSquared() > furthestVertex.LengthSquared())
+                    furthestVertex = v;
             }
-            return maxRadiusSquared.Length();
+            return furthestVertex.Length();
         }
 
         /// <summary>
@@ -89,8 +89,8 @@ namespace GeometricIntersection
                 {
                     // X offset of the edge at the point's height, e.g. edge (0,0)-(2,4) at y=1
                     // gives 1/4*2 = 0.5.
-                    var dy1Biggerbyx = (testPoint.Y - Vertices[i].Y) / (Vertices[j].Y - Vertices[i].Y) * (Vertices[j].X - Vertices[i].X);
-                    if (Vertices[i].X + dy1Biggerbyx < testPoint.X)
+                    var edgeXOffset = (testPoint.Y - Vertices[i].Y) / (Vertices[j].Y - Vertices[i].Y) * (Vertices[j].X - Vertices[i].X);
+                    if (Vertices[i].X + edgeXOffset < testPoint.X)
                         inside = !inside;
                 }
                 j = i;
