@@ -441,7 +441,7 @@ namespace GeometricIntersection
 			// give an earlier time, so the side test is skipped.
 			if (capStartIntTime != null && capEndIntTime != null) {
 				//then set the int position to be the position at the smallest time of the intersections
-				return (float)Math.Min (capStartIntTime.Value, capEndIntTime.Value);
+				return Math.Min (capStartIntTime.Value, capEndIntTime.Value);
 			} 
 
 			//check to see if the costly operation of finding the side intersection is necessary (that is, if they do not intersect the caps)

@@ -34,7 +34,7 @@ namespace GeometricIntersection
 
             // A circle centre inside the rectangle clamps to itself, giving distance zero, which
             // passes for any positive radius.
-            return distanceVector.LengthSquared() < circle.Radius * circle.Radius;
+            return distanceVector.LengthSquared() < circle.RadiusSquared;
         }
 
         //Circle to Polygon
